@@ -230,6 +230,7 @@ namespace ChannelAddresses
 			this.toolStripStatusLabel6.Tag = "http://www.garnovo.example";
 			this.toolStripStatusLabel6.Text = "www.garnovo.example";
 			this.toolStripStatusLabel6.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.toolStripStatusLabel6.Click += new System.EventHandler(this.ToolStripStatusLabel6_Click);
 			// 
 			// groupBoxAddressList
 			// 
@@ -306,6 +307,7 @@ namespace ChannelAddresses
 			this.labelTenantID.Size = new System.Drawing.Size(61, 13);
 			this.labelTenantID.TabIndex = 128;
 			this.labelTenantID.Text = "Tenant ID: ";
+			this.labelTenantID.Click += new System.EventHandler(this.LabelTenantID_Click);
 			// 
 			// labelCurrentUser
 			// 
@@ -315,6 +317,7 @@ namespace ChannelAddresses
 			this.labelCurrentUser.Size = new System.Drawing.Size(70, 13);
 			this.labelCurrentUser.TabIndex = 129;
 			this.labelCurrentUser.Text = "Current user: ";
+			this.labelCurrentUser.Click += new System.EventHandler(this.LabelCurrentUser_Click);
 			// 
 			// labelCompare
 			// 

@@ -13,6 +13,7 @@ using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using System.Drawing;
 using System.Net.Mail;
+using System.Configuration;
 
 namespace ChannelAddresses
 {
@@ -220,7 +221,7 @@ namespace ChannelAddresses
 			}
 
 			PSCredential credential = new PSCredential(AdminUserName, secureString2);
-			this.connectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/PowerShell?BasicAuthToOAuthConversion=true"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange",credential);
+			this.connectionInfo = new WSManConnectionInfo(new Uri(ConfigurationManager.AppSettings["ExchangeUrl"]), "http://schemas.microsoft.com/powershell/Microsoft.Exchange",credential);
 			this.connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
 			this.connectionInfo.SkipCACheck = false;
 			this.connectionInfo.SkipCNCheck = false;
@@ -402,7 +403,7 @@ namespace ChannelAddresses
 		private string CheckAddressRoleGroup(string sErrMsg, string sUserName)
 		{
 			// The term 'Get-AddressList' is not recognized as the name of a cmdlet
-			if (sErrMsg.StartsWith("The term 'Get-AddressList' is not recognized as the name of a cmdlet"))
+			if (sErrMsg.StartsWith("The term 'Get-AddressList' is not recognized as the name of a cmdlet", StringComparison.OrdinalIgnoreCase))
 			{
 				sErrMsg = "It looks like user '" + sUserName + "' is not a member of any role group that has 'Address lists' role assigned.";
 			}
@@ -503,7 +504,7 @@ namespace ChannelAddresses
 				JObject jResultChannel = null;
 
 				// all teams of the tenant
-				string graphRequest = "https://graph.microsoft.com/v1.0/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
+				string graphRequest = ConfigurationManager.AppSettings["GraphUrl"] + "groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
 				HttpClient client = new HttpClient();
 
 				HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, graphRequest);
@@ -545,7 +546,7 @@ namespace ChannelAddresses
 						catch { }
 
 						// foreach team - check team channels
-						graphRequest = "https://graph.microsoft.com/v1.0/teams/" + sGroupId + "/channels";
+						graphRequest = ConfigurationManager.AppSettings["GraphUrl"] + "teams/" + sGroupId + "/channels";
 						HttpRequestMessage requestChannel = new HttpRequestMessage(HttpMethod.Get, graphRequest);
 						requestChannel.Headers.Authorization = request.Headers.Authorization;
 
@@ -715,7 +716,7 @@ namespace ChannelAddresses
 						StartAction();
 
 						if (string.IsNullOrEmpty(sDisplayName))
-							sDisplayName = "Team cnahhels";
+							sDisplayName = "Team Channels";
 
 						if (dRes == DialogResult.OK)
 						{
@@ -1122,6 +1123,33 @@ namespace ChannelAddresses
 				}
 				catch { }
 			}
+		}
+
+		private void LabelTenantID_Click(object sender, EventArgs e)
+		{
+			try
+			{
+				Clipboard.SetText(labelTenantID.Tag.ToString());
+			}
+			catch { }
+		}
+
+		private void LabelCurrentUser_Click(object sender, EventArgs e)
+		{
+			try
+			{
+				Clipboard.SetText(labelCurrentUser.Tag.ToString());
+			}
+			catch { }
+		}
+
+		private void ToolStripStatusLabel6_Click(object sender, EventArgs e)
+		{
+			try
+			{
+				System.Diagnostics.Process.Start(toolStripStatusLabel6.Tag.ToString());
+			}
+			catch { }
 		}
 
 		private void groupBoxAddressList_Enter(object sender, EventArgs e)
