@@ -184,8 +184,6 @@ namespace System.Management.Automation.Runspaces
 
 		public Collection<PSObject> Invoke()
 		{
-			if (runspace.RunspaceStateInfo.State != RunspaceState.Opened)
-				throw new InvalidOperationException("The runspace is not opened.");
 			JArray commands = new JArray(Commands.Select(c => new JObject { ["name"] = c.CommandText, ["parameters"] = JObject.FromObject(c.Parameters) }));
 			JObject answer = runspace.Send(commands);
 			foreach (JToken error in answer["errors"])
