@@ -55,6 +55,9 @@ namespace TenantServer
 
 		private static JObject Error(string code, string message) => new JObject { ["error"] = new JObject { ["code"] = code, ["message"] = message } };
 
+		// "Bearer <token>" with a token
+		private static bool HasToken(string authorization) => authorization.StartsWith("Bearer ") && authorization.Trim().Length > "Bearer".Length;
+
 		private static bool Same(JToken a, string b) => string.Equals((string)a, b, StringComparison.OrdinalIgnoreCase);
 
 		//============= Microsoft Graph ===================================
@@ -62,7 +65,7 @@ namespace TenantServer
 		private static void Graph(HttpListenerContext context, JObject tenant)
 		{
 			string auth = context.Request.Headers["Authorization"] ?? string.Empty;
-			if (!auth.StartsWith("Bearer ") || auth.Trim().Length == "Bearer".Length)
+			if (!HasToken(auth))
 			{
 				Reply(context, 401, Error("InvalidAuthenticationToken", "Access token is empty."));
 				return;
@@ -106,7 +109,7 @@ namespace TenantServer
 		{
 			string auth = context.Request.Headers["Authorization"] ?? string.Empty;
 			string[] credential = auth.StartsWith("Basic ") ? Encoding.UTF8.GetString(Convert.FromBase64String(auth.Substring(6))).Split(new[] { ':' }, 2) : null;
-			if (credential == null || credential.Length < 2 || !tenant["accounts"].Any(a => Same(a, credential[0])) || !credential[1].StartsWith("Bearer ") || credential[1].Trim().Length == "Bearer".Length)
+			if (credential == null || credential.Length < 2 || !tenant["accounts"].Any(a => Same(a, credential[0])) || !HasToken(credential[1]))
 			{
 				Reply(context, 401, Error("AccessDenied", "Access is denied."));
 				return;
@@ -152,7 +155,6 @@ namespace TenantServer
 		{
 			JArray addressLists = (JArray)tenant["addressLists"];
 			JArray recipients = (JArray)tenant["recipients"];
-			List<JObject> contacts = recipients.Children<JObject>().Where(r => (string)r["RecipientType"] == "MailContact").ToList();
 			List<JObject> output = new List<JObject>();
 			switch (cmdlet)
 			{
@@ -200,7 +202,7 @@ namespace TenantServer
 				case "set-mailcontact":
 					// the piped objects, or the one that -Identity names
 					IEnumerable<JToken> identities = input != null ? input.Select(o => o["Identity"]) : new[] { parameters["Identity"] };
-					foreach (JObject target in identities.SelectMany(identity => Find(contacts, identity, errors)).ToList())
+					foreach (JObject target in identities.SelectMany(identity => Find(recipients.Children<JObject>().Where(r => (string)r["RecipientType"] == "MailContact"), identity, errors)).ToList())
 					{
 						if (cmdlet == "set-contact")
 							target["Title"] = parameters["Title"];
