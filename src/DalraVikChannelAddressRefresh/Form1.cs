@@ -24,6 +24,7 @@ namespace ChannelAddresses
 
 		private const string sAddressListIdentity = @"\Team Channels";
 		private const string sFilter = "((Title -eq 'Team Channel') -and (objectClass -eq 'contact'))";
+		private const string sNotFound = "couldn't be found";	// error of a cmdlet whose object does not exist, e.g. no address list yet
 
 		private AuthenticationContext _authContext = null;
 		//=================Powershell======================================
@@ -256,7 +257,7 @@ namespace ChannelAddresses
 					pl.Commands.Clear();
 					pl.Commands.Add(cmd);
 					(string sError, Collection<PSObject> PSOutput) = RunInvoke(pl);
-					sErrMsg = sError;
+					sErrMsg = sError.Contains(sNotFound) ? string.Empty : sError;
 					AddressLists = PSOutput;
 				}
 				if (AddressLists != null)
@@ -514,8 +515,22 @@ namespace ChannelAddresses
 				try
 				{
 					HttpResponseMessage response = await client.SendAsync(request);
+					response.EnsureSuccessStatusCode();
 					string content = await response.Content.ReadAsStringAsync();
 					jResult = JObject.Parse(content);
+
+					// the teams come in pages: add the teams of each next page
+					string sNextLink = (string)jResult["@odata.nextLink"];
+					while (!string.IsNullOrEmpty(sNextLink))
+					{
+						HttpRequestMessage requestNext = new HttpRequestMessage(HttpMethod.Get, sNextLink);
+						requestNext.Headers.Authorization = request.Headers.Authorization;
+						response = await client.SendAsync(requestNext);
+						response.EnsureSuccessStatusCode();
+						JObject jResultNext = JObject.Parse(await response.Content.ReadAsStringAsync());
+						((JArray)jResult["value"]).Merge(jResultNext["value"]);
+						sNextLink = (string)jResultNext["@odata.nextLink"];
+					}
 				}
 				catch (Exception ex)
 				{
@@ -553,6 +568,7 @@ namespace ChannelAddresses
 						try
 						{
 							HttpResponseMessage response = await client.SendAsync(requestChannel);
+							response.EnsureSuccessStatusCode();
 							string content = await response.Content.ReadAsStringAsync();
 							jResultChannel = JObject.Parse(content);
 						}
@@ -738,7 +754,7 @@ namespace ChannelAddresses
 							{
 								pl.Commands.Add(cmd);
 								(string sError, Collection<PSObject> PSOutput) = RunInvoke(pl);
-								sErrMsg = sError;
+								sErrMsg = sError.Contains(sNotFound) ? string.Empty : sError;
 								results = PSOutput;
 							}
 
@@ -860,6 +876,8 @@ namespace ChannelAddresses
 		private Runspace CheckRS(Runspace rs, out string sErr)
 		{
 			sErr = string.Empty;
+			if (rs == null)		// removed when it was broken: a new one
+				rs = RunspaceFactory.CreateRunspace(this.connectionInfo);
 			if (rs.RunspaceStateInfo.State == RunspaceState.Opened)
 			{
 				// all is fine
@@ -928,7 +946,7 @@ namespace ChannelAddresses
 						{
 							pl.Commands.Add(cmd);
 							(string sError, Collection<PSObject> PSOutput) = RunInvoke(pl);
-							sErrMsg = sError;
+							sErrMsg = sError.Contains(sNotFound) ? string.Empty : sError;
 							AddressLists = PSOutput;
 						}
 						if (AddressLists != null)
@@ -1096,8 +1114,8 @@ namespace ChannelAddresses
 
 		private async void ButtonRename_Click(object sender, EventArgs e)
 		{
-			await RecreateAddressList();
-
+			string sErr = await RecreateAddressList();
+			ShowErrAndClose(sErr);
 		}
 
 		private void Form1_FormClosing(object sender, FormClosingEventArgs e)

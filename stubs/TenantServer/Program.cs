@@ -3,7 +3,7 @@
 // The data file is the tenant: every request reads it and every change writes it back.
 // POST (any path): a PowerShell pipeline, {"commands":[{"name":..,"parameters":{..}}]}, answered with
 // {"output":[..],"errors":[..]}; HTTP Basic authentication with an account of the tenant and "Bearer <token>".
-// GET v1.0/groups?$filter=... and v1.0/teams/{id}/channels: Graph, with a bearer token.
+// GET v1.0/groups?$filter=... (in pages of 100) and v1.0/teams/{id}/channels: Graph, with a bearer token.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -87,7 +87,12 @@ namespace TenantServer
 					}
 					groups = groups.Where(g => g[any.Groups[1].Value] is JArray values && values.Any(v => Same(v, any.Groups[2].Value)));
 				}
-				Reply(context, 200, new JObject { ["value"] = new JArray(groups.Select(g => new JObject { ["id"] = g["id"], ["displayName"] = g["displayName"], ["resourceProvisioningOptions"] = g["resourceProvisioningOptions"] })) });
+				// a page of 100 groups, as Graph gives without $top, with the link to the next page
+				int skip = int.Parse(context.Request.QueryString["$skiptoken"] ?? "0");
+				JObject page = new JObject { ["value"] = new JArray(groups.Skip(skip).Take(100).Select(g => new JObject { ["id"] = g["id"], ["displayName"] = g["displayName"], ["resourceProvisioningOptions"] = g["resourceProvisioningOptions"] })) };
+				if (groups.Count() > skip + 100)
+					page["@odata.nextLink"] = context.Request.Url.GetLeftPart(UriPartial.Path) + "?" + (filter == null ? string.Empty : "$filter=" + Uri.EscapeDataString(filter) + "&") + "$skiptoken=" + (skip + 100);
+				Reply(context, 200, page);
 			}
 			else if (teamChannels.Success)
 			{

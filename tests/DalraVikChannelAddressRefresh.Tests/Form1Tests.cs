@@ -69,6 +69,40 @@ namespace ChannelAddresses.Tests
 		}
 
 		[Fact]
+		public void TeamsOnTheNextGraphPageShowTheirChannels()
+		{
+			JObject tenant = JObject.Parse(File.ReadAllText(tenantFile));
+			JArray groups = (JArray)tenant["groups"];
+			for (int i = 0; i < 98; i++)
+				groups.Add(new JObject { ["id"] = "team-" + i, ["displayName"] = "Team " + i, ["resourceProvisioningOptions"] = new JArray("Team"), ["channels"] = new JArray() });
+			groups.Add(new JObject { ["id"] = "team-101", ["displayName"] = "Marketing", ["resourceProvisioningOptions"] = new JArray("Team"), ["channels"] = new JArray(new JObject { ["displayName"] = "General", ["email"] = "marketing-general@teams.contoso.example" }) });
+			File.WriteAllText(tenantFile, tenant.ToString());
+			Run(form =>
+			{
+				Assert.True(Wait(() => Find(form, "groupBox1").Text.EndsWith("]")));
+				Assert.Equal(new[] { "Sales|General|sales-general@teams.contoso.example", "Projects|General|projects-general@teams.contoso.example", "Marketing|General|marketing-general@teams.contoso.example" }, Rows(form, "listViewChannels"));
+			});
+		}
+
+		[Fact]
+		public void FirstRunWithoutTheListStartsAndRecreateContactsMakesIt()
+		{
+			JObject tenant = JObject.Parse(File.ReadAllText(tenantFile));
+			tenant["addressLists"] = new JArray();
+			File.WriteAllText(tenantFile, tenant.ToString());
+			answerForm3 = form3 => form3.DialogResult = DialogResult.OK;
+			Run(form =>
+			{
+				Assert.True(Wait(() => Find(form, "groupBox1").Text == "Team Channels (only mail-enabled) [2]"));
+				Assert.Null(warning);
+				Assert.Empty(Rows(form, "listViewAddressList"));
+				((Button)Find(form, "buttonCreate")).PerformClick();
+				Assert.True(Wait(() => Find(form, "labelCompare").Text == "Contacts match team channels"));
+				Assert.Equal(new[] { @"\Team Channels|Team Channels|2" }, Rows(form, "listViewAddressList"));
+			});
+		}
+
+		[Fact]
 		public void RecreateContactsMakesTheListAndOneContactPerChannel()
 		{
 			answerForm3 = form3 =>
@@ -106,6 +140,21 @@ namespace ChannelAddresses.Tests
 				((Button)Find(form, "buttonRename")).PerformClick();
 				Assert.True(Wait(() => Rows(form, "listViewAddressList").SequenceEqual(new[] { @"\Team Channels|Renamed|2" })));
 				Assert.Equal("Renamed", (string)JObject.Parse(File.ReadAllText(tenantFile))["addressLists"][0]["DisplayName"]);
+			});
+		}
+
+		[Fact]
+		public void ModifyWhenExchangeIsNotReachableWarnsAndCloses()
+		{
+			answerForm3 = form3 => form3.DialogResult = DialogResult.OK;
+			Run(form =>
+			{
+				Loaded(form);
+				server.Kill();
+				server.WaitForExit();
+				((Button)Find(form, "buttonRename")).PerformClick();
+				Assert.True(Wait(() => form.IsDisposed));
+				Assert.NotNull(warning);
 			});
 		}
 
