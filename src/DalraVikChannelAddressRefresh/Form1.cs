@@ -862,7 +862,7 @@ namespace ChannelAddresses
 									}
 									if (string.IsNullOrEmpty(sErrMsg))
 									{
-										sErrMsg = await GetTeamChannelAdddressList();
+										sErrMsg = await GetTeamChannelAddressList();
 									}
 								}
 							}
@@ -909,7 +909,7 @@ namespace ChannelAddresses
 			}
 			return rs;
 		}
-		private async Task<string> GetTeamChannelAdddressList()
+		private async Task<string> GetTeamChannelAddressList()
 		{
 			this.listViewAddressList.Items.Clear();
 			this.listViewContacts.Items.Clear();
@@ -1090,7 +1090,7 @@ namespace ChannelAddresses
 			groupBox1.Text = "Team Channels (only mail-enabled)";
 			string sErr = await GetGroupsUsingGraph();
 			if (string.IsNullOrEmpty(sErr))
-			sErr = await GetTeamChannelAdddressList();
+			sErr = await GetTeamChannelAddressList();
 
 			ShowErrAndClose(sErr);
 			SetGroupboxContactsText();
