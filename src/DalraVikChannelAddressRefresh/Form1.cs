@@ -19,7 +19,7 @@ namespace ChannelAddresses
 {
 	public partial class Form1 : Form
 	{
-		private const string uriString = "https://login.microsoftonline.com/common/oauth2/nativeclient";
+		private const string sRedirectUri = "https://login.microsoftonline.com/common/oauth2/nativeclient";
 		private const string sAuthority = "https://login.microsoftonline.com/common";
 
 		private const string sAddressListIdentity = @"\Team Channels";
@@ -46,32 +46,32 @@ namespace ChannelAddresses
 
 			this.Text = Program.sAppName;
 		}
-		private async Task<(string Password1, string UserName)> GetAccessToken(bool blnPS)
+		private async Task<(string AccessToken, string UserName)> GetAccessToken(bool blnPS)
 		{
 			// ExchangeManagementShellappID
-			string sExchangeManagementShellappID = "<exchange-management-shell-client-id>";
+			string sClientId = "<exchange-management-shell-client-id>";
 
 			string sErr = string.Empty;
 			string sRetUserName = string.Empty;
-			string sRetToken2 = string.Empty;
-			string ResourcePS = "https://outlook.office365.com";
+			string sRetToken = string.Empty;
+			string sResource = "https://outlook.office365.com";
 			Exception ex = null;
-			AuthenticationResult authResultGraph = null;
+			AuthenticationResult authResult = null;
 
 			if (_authContext == null)
 				_authContext = new AuthenticationContext(sAuthority);
 
 			if (!blnPS)
 			{
-				ResourcePS = "https://graph.microsoft.com";
-				sExchangeManagementShellappID = "<graph-client-id>";
+				sResource = "https://graph.microsoft.com";
+				sClientId = "<graph-client-id>";
 			}
 
-			if (authResultGraph == null)
+			if (authResult == null)
 			{
 				try
 				{
-					authResultGraph = await _authContext.AcquireTokenSilentAsync(ResourcePS, sExchangeManagementShellappID);
+					authResult = await _authContext.AcquireTokenSilentAsync(sResource, sClientId);
 				}
 				catch (Exception ex1)
 				{
@@ -81,14 +81,14 @@ namespace ChannelAddresses
 				}
 			}
 
-			if (authResultGraph == null)
+			if (authResult == null)
 			{
 				try
 				{
-					if (authResultGraph == null)
+					if (authResult == null)
 					{
-						authResultGraph = await _authContext.AcquireTokenAsync(ResourcePS, sExchangeManagementShellappID, new Uri(uriString), new PlatformParameters(PromptBehavior.Auto), UserIdentifier.AnyUser, null);
-						var authResult = await _authContext.AcquireTokenSilentAsync("https://graph.microsoft.com", sExchangeManagementShellappID, new UserIdentifier(authResultGraph.UserInfo.DisplayableId, UserIdentifierType.RequiredDisplayableId));
+						authResult = await _authContext.AcquireTokenAsync(sResource, sClientId, new Uri(sRedirectUri), new PlatformParameters(PromptBehavior.Auto), UserIdentifier.AnyUser, null);
+						await _authContext.AcquireTokenSilentAsync("https://graph.microsoft.com", sClientId, new UserIdentifier(authResult.UserInfo.DisplayableId, UserIdentifierType.RequiredDisplayableId));
 					}
 				}
 				catch (Exception ex2)
@@ -101,7 +101,7 @@ namespace ChannelAddresses
 			{
 				if (ex != null)
 				{
-					if (authResultGraph == null)
+					if (authResult == null)
 						throw ex;
 					else
 						sErr = string.Empty;
@@ -111,22 +111,22 @@ namespace ChannelAddresses
 			string sTenantId = "Tenant ID: ";
 			string sCurrentUser = "Logged in user: ";
 			if (string.IsNullOrEmpty(sErr))
-			if (authResultGraph != null)
+			if (authResult != null)
 			{// token aquired
-				labelTenantID.Tag = authResultGraph.TenantId;
+				labelTenantID.Tag = authResult.TenantId;
 				sTenantId += labelTenantID.Tag;
 
-				labelCurrentUser.Tag = authResultGraph.UserInfo.DisplayableId;
-				sCurrentUser += authResultGraph.UserInfo.DisplayableId;		
+				labelCurrentUser.Tag = authResult.UserInfo.DisplayableId;
+				sCurrentUser += authResult.UserInfo.DisplayableId;		
 
 				try 
 				{
-					sRetToken2 = authResultGraph.AccessToken;
+					sRetToken = authResult.AccessToken;
 				}
 				catch { }
 				try
 				{
-					sRetUserName = authResultGraph.UserInfo.DisplayableId;
+					sRetUserName = authResult.UserInfo.DisplayableId;
 				}
 				catch { }
 
@@ -153,7 +153,7 @@ namespace ChannelAddresses
 			if (!string.IsNullOrEmpty(sTmp))
 				ToolTip1.SetToolTip(labelCurrentUser, sTmp + "\nClick to copy to clipboard");
 
-			return (sRetToken2, sRetUserName);
+			return (sRetToken, sRetUserName);
 		}
 		private async void Form1_Load(object sender, EventArgs e)
 		{
