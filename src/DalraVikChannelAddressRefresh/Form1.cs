@@ -29,7 +29,7 @@ namespace ChannelAddresses
 		private AuthenticationContext _authContext = null;
 		//=================Powershell======================================
 
-		private System.Collections.ObjectModel.Collection<PSObject> accepteddomains = null;
+		private Collection<PSObject> accepteddomains = null;
 
 		private Runspace rs = null;
 		private Pipeline pl = null;
@@ -205,23 +205,18 @@ namespace ChannelAddresses
 		{
 			StartAction();
 
-			string sTenantId = string.Empty;
-			string sUserName = string.Empty;
 			string sErrMsg = string.Empty;
-			(string Password, string AdminUserName) tuple = await GetAccessToken(true);
-
-			string Password = tuple.Password;
-			string AdminUserName = tuple.AdminUserName;
+			(string Password, string AdminUserName) = await GetAccessToken(true);
 
 			Password = "Bearer " + Password;
 
-			System.Security.SecureString secureString2 = new System.Security.SecureString();
+			System.Security.SecureString secureString = new System.Security.SecureString();
 			foreach (char c in Password)
 			{
-				secureString2.AppendChar(c);
+				secureString.AppendChar(c);
 			}
 
-			PSCredential credential = new PSCredential(AdminUserName, secureString2);
+			PSCredential credential = new PSCredential(AdminUserName, secureString);
 			this.connectionInfo = new WSManConnectionInfo(new Uri(ConfigurationManager.AppSettings["ExchangeUrl"]), "http://schemas.microsoft.com/powershell/Microsoft.Exchange",credential);
 			this.connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
 			this.connectionInfo.SkipCACheck = false;
@@ -492,8 +487,7 @@ namespace ChannelAddresses
 			listViewChannels.Items.Clear();
 			StartAction();
 
-			(string accessTokenGraph, string sUserName) ret = await GetAccessToken(false);
-			string accessTokenGraph = ret.accessTokenGraph;
+			(string accessTokenGraph, _) = await GetAccessToken(false);
 			if (string.IsNullOrEmpty(accessTokenGraph))
 			{
 				sErrMsg = "Module GetGroupsUsingGraph - error retrieving access token.";
@@ -683,18 +677,16 @@ namespace ChannelAddresses
 			labelCompare.ForeColor = Control.DefaultForeColor; // default color of text							
 			labelCompare.BackColor = Color.LightGray;
 
-			(string Password, string AdminUserName) tuple1 = await GetAccessToken(true);
-			string Password = tuple1.Password;
-			string AdminUserName = tuple1.AdminUserName;
+			(string Password, string AdminUserName) = await GetAccessToken(true);
 
 			Password = "Bearer " + Password;
-			System.Security.SecureString secureString2 = new System.Security.SecureString();
+			System.Security.SecureString secureString = new System.Security.SecureString();
 			foreach (char c in Password)
 			{
-				secureString2.AppendChar(c);
+				secureString.AppendChar(c);
 			}
 
-			PSCredential credential = new PSCredential(AdminUserName, secureString2);
+			PSCredential credential = new PSCredential(AdminUserName, secureString);
 
 			rs = CheckRS(rs, out sErrMsg);
 
@@ -918,18 +910,16 @@ namespace ChannelAddresses
 			Cursor.Current = Cursors.WaitCursor;
 			Application.DoEvents();
 
-			(string Password, string AdminUserName) tuple2 = await GetAccessToken(true);
-			string Password = tuple2.Password;
-			string AdminUserName = tuple2.AdminUserName;
+			(string Password, string AdminUserName) = await GetAccessToken(true);
 
 			Password = "Bearer " + Password;
-			System.Security.SecureString secureString2 = new System.Security.SecureString();
+			System.Security.SecureString secureString = new System.Security.SecureString();
 			foreach (char c in Password)
 			{
-				secureString2.AppendChar(c);
+				secureString.AppendChar(c);
 			}
 
-			PSCredential credential = new PSCredential(AdminUserName, secureString2);
+			PSCredential credential = new PSCredential(AdminUserName, secureString);
 
 
 			string sErrMsg = string.Empty;
