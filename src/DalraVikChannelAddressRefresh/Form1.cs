@@ -7,7 +7,6 @@ using System.Management.Automation.Runspaces;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using System.Net;
 using System.Collections.ObjectModel;
-using static System.Net.WebRequestMethods;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
