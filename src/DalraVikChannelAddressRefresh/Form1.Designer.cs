@@ -29,7 +29,7 @@ namespace ChannelAddresses
         private void InitializeComponent()
         {
 			this.buttonExit = new System.Windows.Forms.Button();
-			this.groupBox1 = new System.Windows.Forms.GroupBox();
+			this.groupBoxChannels = new System.Windows.Forms.GroupBox();
 			this.listViewChannels = new System.Windows.Forms.ListView();
 			this.Team = new System.Windows.Forms.ColumnHeader();
 			this.ChannelName = new System.Windows.Forms.ColumnHeader();
@@ -42,10 +42,10 @@ namespace ChannelAddresses
 			this.buttonCreate = new System.Windows.Forms.Button();
 			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
 			this.toolStripStatusLabelEmpty = new System.Windows.Forms.ToolStripStatusLabel();
-			this.toolStripStatusLabel4 = new System.Windows.Forms.ToolStripStatusLabel();
+			this.toolStripStatusLabelVersion = new System.Windows.Forms.ToolStripStatusLabel();
 			this.ToolStripProgressBar1 = new System.Windows.Forms.ToolStripProgressBar();
 			this.toolStripStatusLabel5 = new System.Windows.Forms.ToolStripStatusLabel();
-			this.toolStripStatusLabel6 = new System.Windows.Forms.ToolStripStatusLabel();
+			this.toolStripStatusLabelLink = new System.Windows.Forms.ToolStripStatusLabel();
 			this.groupBoxAddressList = new System.Windows.Forms.GroupBox();
 			this.buttonRename = new System.Windows.Forms.Button();
 			this.listViewAddressList = new System.Windows.Forms.ListView();
@@ -56,7 +56,7 @@ namespace ChannelAddresses
 			this.labelTenantID = new System.Windows.Forms.Label();
 			this.labelCurrentUser = new System.Windows.Forms.Label();
 			this.labelCompare = new System.Windows.Forms.Label();
-			this.groupBox1.SuspendLayout();
+			this.groupBoxChannels.SuspendLayout();
 			this.groupBoxContacts.SuspendLayout();
 			this.statusStrip1.SuspendLayout();
 			this.groupBoxAddressList.SuspendLayout();
@@ -72,15 +72,15 @@ namespace ChannelAddresses
 			this.buttonExit.UseVisualStyleBackColor = true;
 			this.buttonExit.Click += new System.EventHandler(this.ButtonExit_Click);
 			// 
-			// groupBox1
+			// groupBoxChannels
 			// 
-			this.groupBox1.Controls.Add(this.listViewChannels);
-			this.groupBox1.Location = new System.Drawing.Point(6, 26);
-			this.groupBox1.Name = "groupBox1";
-			this.groupBox1.Size = new System.Drawing.Size(750, 158);
-			this.groupBox1.TabIndex = 120;
-			this.groupBox1.TabStop = false;
-			this.groupBox1.Text = "Team Channels (only mail-enabled)";
+			this.groupBoxChannels.Controls.Add(this.listViewChannels);
+			this.groupBoxChannels.Location = new System.Drawing.Point(6, 26);
+			this.groupBoxChannels.Name = "groupBoxChannels";
+			this.groupBoxChannels.Size = new System.Drawing.Size(750, 158);
+			this.groupBoxChannels.TabIndex = 120;
+			this.groupBoxChannels.TabStop = false;
+			this.groupBoxChannels.Text = "Team Channels (only mail-enabled)";
 			// 
 			// listViewChannels
 			// 
@@ -175,10 +175,10 @@ namespace ChannelAddresses
 			this.statusStrip1.ImageScalingSize = new System.Drawing.Size(20, 20);
 			this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.toolStripStatusLabelEmpty,
-            this.toolStripStatusLabel4,
+            this.toolStripStatusLabelVersion,
             this.ToolStripProgressBar1,
             this.toolStripStatusLabel5,
-            this.toolStripStatusLabel6});
+            this.toolStripStatusLabelLink});
 			this.statusStrip1.Location = new System.Drawing.Point(0, 505);
 			this.statusStrip1.Name = "statusStrip1";
 			this.statusStrip1.RightToLeft = System.Windows.Forms.RightToLeft.No;
@@ -195,14 +195,14 @@ namespace ChannelAddresses
 			this.toolStripStatusLabelEmpty.Name = "toolStripStatusLabelEmpty";
 			this.toolStripStatusLabelEmpty.Size = new System.Drawing.Size(82, 21);
 			// 
-			// toolStripStatusLabel4
+			// toolStripStatusLabelVersion
 			// 
-			this.toolStripStatusLabel4.AutoSize = false;
-			this.toolStripStatusLabel4.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
-			this.toolStripStatusLabel4.Margin = new System.Windows.Forms.Padding(0);
-			this.toolStripStatusLabel4.Name = "toolStripStatusLabel4";
-			this.toolStripStatusLabel4.Size = new System.Drawing.Size(108, 26);
-			this.toolStripStatusLabel4.Text = "Version:";
+			this.toolStripStatusLabelVersion.AutoSize = false;
+			this.toolStripStatusLabelVersion.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+			this.toolStripStatusLabelVersion.Margin = new System.Windows.Forms.Padding(0);
+			this.toolStripStatusLabelVersion.Name = "toolStripStatusLabelVersion";
+			this.toolStripStatusLabelVersion.Size = new System.Drawing.Size(108, 26);
+			this.toolStripStatusLabelVersion.Text = "Version:";
 			// 
 			// ToolStripProgressBar1
 			// 
@@ -220,17 +220,17 @@ namespace ChannelAddresses
 			this.toolStripStatusLabel5.Text = "     GarnoVo 2022";
 			this.toolStripStatusLabel5.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
-			// toolStripStatusLabel6
+			// toolStripStatusLabelLink
 			// 
-			this.toolStripStatusLabel6.AutoSize = false;
-			this.toolStripStatusLabel6.IsLink = true;
-			this.toolStripStatusLabel6.Name = "toolStripStatusLabel6";
-			this.toolStripStatusLabel6.RightToLeft = System.Windows.Forms.RightToLeft.No;
-			this.toolStripStatusLabel6.Size = new System.Drawing.Size(130, 21);
-			this.toolStripStatusLabel6.Tag = "http://www.garnovo.example";
-			this.toolStripStatusLabel6.Text = "www.garnovo.example";
-			this.toolStripStatusLabel6.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-			this.toolStripStatusLabel6.Click += new System.EventHandler(this.ToolStripStatusLabel6_Click);
+			this.toolStripStatusLabelLink.AutoSize = false;
+			this.toolStripStatusLabelLink.IsLink = true;
+			this.toolStripStatusLabelLink.Name = "toolStripStatusLabelLink";
+			this.toolStripStatusLabelLink.RightToLeft = System.Windows.Forms.RightToLeft.No;
+			this.toolStripStatusLabelLink.Size = new System.Drawing.Size(130, 21);
+			this.toolStripStatusLabelLink.Tag = "http://www.garnovo.example";
+			this.toolStripStatusLabelLink.Text = "www.garnovo.example";
+			this.toolStripStatusLabelLink.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.toolStripStatusLabelLink.Click += new System.EventHandler(this.ToolStripStatusLabelLink_Click);
 			// 
 			// groupBoxAddressList
 			// 
@@ -341,7 +341,7 @@ namespace ChannelAddresses
 			this.Controls.Add(this.statusStrip1);
 			this.Controls.Add(this.buttonCreate);
 			this.Controls.Add(this.groupBoxContacts);
-			this.Controls.Add(this.groupBox1);
+			this.Controls.Add(this.groupBoxChannels);
 			this.Controls.Add(this.buttonExit);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.MaximizeBox = false;
@@ -349,7 +349,7 @@ namespace ChannelAddresses
 			this.Name = "Form1";
 			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
 			this.Load += new System.EventHandler(this.Form1_Load);
-			this.groupBox1.ResumeLayout(false);
+			this.groupBoxChannels.ResumeLayout(false);
 			this.groupBoxContacts.ResumeLayout(false);
 			this.statusStrip1.ResumeLayout(false);
 			this.statusStrip1.PerformLayout();
@@ -361,7 +361,7 @@ namespace ChannelAddresses
 
         #endregion
 		private System.Windows.Forms.Button buttonExit;
-		private System.Windows.Forms.GroupBox groupBox1;
+		private System.Windows.Forms.GroupBox groupBoxChannels;
 		private System.Windows.Forms.ListView listViewChannels;
 		private System.Windows.Forms.ColumnHeader Team;
 		private System.Windows.Forms.ColumnHeader ChannelName;
@@ -374,10 +374,10 @@ namespace ChannelAddresses
 		private System.Windows.Forms.Button buttonCreate;
 		internal System.Windows.Forms.StatusStrip statusStrip1;
 		private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabelEmpty;
-		private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel4;
+		private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabelVersion;
 		internal System.Windows.Forms.ToolStripProgressBar ToolStripProgressBar1;
 		internal System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel5;
-		internal System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel6;
+		internal System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabelLink;
 		private System.Windows.Forms.GroupBox groupBoxAddressList;
 		private System.Windows.Forms.ListView listViewAddressList;
 		private System.Windows.Forms.ColumnHeader Identity;

@@ -41,7 +41,7 @@ namespace ChannelAddresses
 		{
 			InitializeComponent();
 
-			toolStripStatusLabel4.Text = " Version " + Application.ProductVersion + "  ";
+			toolStripStatusLabelVersion.Text = " Version " + Application.ProductVersion + "  ";
 
 			this.Text = Program.sAppName;
 		}
@@ -621,7 +621,7 @@ namespace ChannelAddresses
 			}
 			catch { }
 
-			groupBox1.Text = "Team Channels (only mail-enabled) [" + i.ToString() + "]";
+			groupBoxChannels.Text = "Team Channels (only mail-enabled) [" + i.ToString() + "]";
 
 			EndAction();
 			return sErrMsg;
@@ -1076,7 +1076,7 @@ namespace ChannelAddresses
 		private async void ButtonRefresh_Click(object sender, EventArgs e)
 		{
 			labelCurrentUser.Text = string.Empty;
-			groupBox1.Text = "Team Channels (only mail-enabled)";
+			groupBoxChannels.Text = "Team Channels (only mail-enabled)";
 			string sErr = await GetGroupsUsingGraph();
 			if (string.IsNullOrEmpty(sErr))
 			sErr = await GetTeamChannelAddressList();
@@ -1150,11 +1150,11 @@ namespace ChannelAddresses
 			catch { }
 		}
 
-		private void ToolStripStatusLabel6_Click(object sender, EventArgs e)
+		private void ToolStripStatusLabelLink_Click(object sender, EventArgs e)
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(toolStripStatusLabel6.Tag.ToString());
+				System.Diagnostics.Process.Start(toolStripStatusLabelLink.Tag.ToString());
 			}
 			catch { }
 		}

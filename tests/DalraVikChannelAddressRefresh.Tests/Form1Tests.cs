@@ -79,7 +79,7 @@ namespace ChannelAddresses.Tests
 			File.WriteAllText(tenantFile, tenant.ToString());
 			Run(form =>
 			{
-				Assert.True(Wait(() => Find(form, "groupBox1").Text.EndsWith("]")));
+				Assert.True(Wait(() => Find(form, "groupBoxChannels").Text.EndsWith("]")));
 				Assert.Equal(new[] { "Sales|General|sales-general@teams.contoso.example", "Projects|General|projects-general@teams.contoso.example", "Marketing|General|marketing-general@teams.contoso.example" }, Rows(form, "listViewChannels"));
 			});
 		}
@@ -93,7 +93,7 @@ namespace ChannelAddresses.Tests
 			answerForm3 = form3 => form3.DialogResult = DialogResult.OK;
 			Run(form =>
 			{
-				Assert.True(Wait(() => Find(form, "groupBox1").Text == "Team Channels (only mail-enabled) [2]"));
+				Assert.True(Wait(() => Find(form, "groupBoxChannels").Text == "Team Channels (only mail-enabled) [2]"));
 				Assert.Null(warning);
 				Assert.Empty(Rows(form, "listViewAddressList"));
 				((Button)Find(form, "buttonCreate")).PerformClick();
