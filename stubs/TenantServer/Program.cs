@@ -88,10 +88,11 @@ namespace TenantServer
 					groups = groups.Where(g => g[any.Groups[1].Value] is JArray values && values.Any(v => Same(v, any.Groups[2].Value)));
 				}
 				// a page of 100 groups, as Graph gives without $top, with the link to the next page
+				const int pageSize = 100;
 				int skip = int.Parse(context.Request.QueryString["$skiptoken"] ?? "0");
-				JObject page = new JObject { ["value"] = new JArray(groups.Skip(skip).Take(100).Select(g => new JObject { ["id"] = g["id"], ["displayName"] = g["displayName"], ["resourceProvisioningOptions"] = g["resourceProvisioningOptions"] })) };
-				if (groups.Count() > skip + 100)
-					page["@odata.nextLink"] = context.Request.Url.GetLeftPart(UriPartial.Path) + "?" + (filter == null ? string.Empty : "$filter=" + Uri.EscapeDataString(filter) + "&") + "$skiptoken=" + (skip + 100);
+				JObject page = new JObject { ["value"] = new JArray(groups.Skip(skip).Take(pageSize).Select(g => new JObject { ["id"] = g["id"], ["displayName"] = g["displayName"], ["resourceProvisioningOptions"] = g["resourceProvisioningOptions"] })) };
+				if (groups.Count() > skip + pageSize)
+					page["@odata.nextLink"] = context.Request.Url.GetLeftPart(UriPartial.Path) + "?" + (filter == null ? string.Empty : "$filter=" + Uri.EscapeDataString(filter) + "&") + "$skiptoken=" + (skip + pageSize);
 				Reply(context, 200, page);
 			}
 			else if (teamChannels.Success)
